@@ -582,9 +582,11 @@ internal sealed class SetupForm : Form
     // Shortcut creation via WScript COM object
     private static void CreateShortcuts(string appPath)
     {
-        // When WScript.Shell is not registered, shortcuts are skipped and the install still counts
-        // as successful.
-        var shellType = Type.GetTypeFromProgID("WScript.Shell");
+        // When WScript.Shell is not registered, or ProgID activation is not supported at all (Mono
+        // throws NotImplementedException rather than returning null), shortcuts are skipped and the
+        // install still counts as successful.
+        Type? shellType = null;
+        try { shellType = Type.GetTypeFromProgID("WScript.Shell"); } catch (NotImplementedException) { }
         if (shellType is null) return;
         dynamic shell = Activator.CreateInstance(shellType)!;
         foreach (var path in Program.ShortcutPaths())
