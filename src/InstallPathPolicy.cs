@@ -29,7 +29,7 @@ internal static class InstallPathPolicy
         if (Directory.Exists(directory) && Directory.EnumerateFileSystemEntries(directory).Any() &&
             !File.Exists(Path.Combine(directory, "EvvaRia.exe")))
         {
-            throw new InvalidOperationException("پوشهٔ «" + directory + "» فایل‌های دیگری دارد؛ یک پوشهٔ خالی برگزینید.");
+            throw new InvalidOperationException("پوشهٔ مقصد فایل‌های دیگری دارد؛ یک پوشهٔ خالی برگزینید.");
         }
     }
 
