@@ -13,8 +13,8 @@ internal static class InstallPathPolicy
         {
             throw new InvalidOperationException("ریشهٔ دیسک را نمی‌توان محل نصب EvvaRia کرد.");
         }
-        var directory = Trim(fullPath);
-        var data = Trim(Path.GetFullPath(dataDirectory));
+        var directory = Full(path);
+        var data = Full(dataDirectory);
         if (string.Equals(directory, data, StringComparison.OrdinalIgnoreCase) || IsInside(directory, data) || IsInside(data, directory))
         {
             throw new InvalidOperationException("محل نصب نباید پوشهٔ داده‌های کاربری EvvaRia را در بر گیرد یا درون آن باشد.");
@@ -36,17 +36,17 @@ internal static class InstallPathPolicy
     // The same folder twice passes: that is a reinstall in place.
     internal static void RequireSeparateDirectories(string first, string second)
     {
-        var a = Trim(Path.GetFullPath(first));
-        var b = Trim(Path.GetFullPath(second));
+        var a = Full(first);
+        var b = Full(second);
         if (IsInside(a, b) || IsInside(b, a))
         {
             throw new InvalidOperationException("محل نصب نباید درون نصب دیگری از EvvaRia باشد یا آن را در بر گیرد.");
         }
     }
 
-    private static string Trim(string path)
+    private static string Full(string path)
     {
-        return path.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+        return Path.GetFullPath(path).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
     }
 
     private static bool IsInside(string child, string parent)

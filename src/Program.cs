@@ -34,8 +34,9 @@ internal static class Program
         {
             if (key is null) throw new InvalidOperationException("EvvaRia روی این رایانه نصب نیست.");
         }
+        var installed = Product.InstalledDirectory;
         StopBrowser();
-        if (Directory.Exists(Product.InstalledDirectory)) DeleteDirectoryWithRetry(Product.InstalledDirectory);
+        if (Directory.Exists(installed)) DeleteDirectoryWithRetry(installed);
         foreach (var path in ShortcutPaths().Where(File.Exists))
         {
             File.Delete(path);
