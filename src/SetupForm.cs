@@ -86,8 +86,7 @@ internal sealed class SetupForm : Form
         brandRail.Bounds = new Rectangle(0, 44, 840, 160);
         brandRail.MouseDown += BeginWindowDrag;
 
-        var logo = LoadEmbeddedLogo();
-        brandRail.LogoImage = logo;
+        brandRail.LogoImage = LoadEmbeddedLogo();
 
         var brandTitle = MakeLabel("نصب EvvaRia", SetupFonts.Create(22.0F, FontStyle.Bold), TextPrimary, ContentAlignment.MiddleCenter);
         brandTitle.RightToLeft = RightToLeft.Yes;
@@ -394,7 +393,7 @@ internal sealed class SetupForm : Form
     {
         try
         {
-            using var stream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("EvvaRiaLogo.png");
+            using var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("EvvaRiaLogo.png");
             if (stream is null)
             {
                 return null;
