@@ -605,8 +605,7 @@ internal sealed class SetupForm : Form
     {
         // The entry goes under the current user's hive, so no administrator rights are needed and
         // it is visible only to this user.
-        using var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(
-            @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\EvvaRiaBrowser")!;
+        using var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(Product.UninstallKey)!;
         key.SetValue("DisplayName", "EvvaRia");
         key.SetValue("DisplayVersion", Product.Version);
         key.SetValue("Publisher", "EvvaRia");
