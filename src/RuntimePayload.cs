@@ -4,12 +4,8 @@ using System.Runtime.InteropServices;
 namespace EvvaRia.Browser.Setup;
 internal static class RuntimePayload
 {
-    internal static string CurrentArchitecture => RuntimeInformation.ProcessArchitecture switch {
-        Architecture.X64 => "x64",
-        Architecture.Arm64 => "arm64",
-        Architecture.X86 => "x86",
-        var other => other.ToString().ToLowerInvariant()
-    };
+    // "x64", "arm64", "x86": the names that ResourceName and ValidateArchitecture take.
+    internal static string CurrentArchitecture => RuntimeInformation.ProcessArchitecture.ToString().ToLowerInvariant();
 
     // Each package is a zip with EvvaRia.exe at its root, embedded by the build under this name.
     internal static string ResourceName(string architecture)
