@@ -11,12 +11,12 @@ using System.Windows.Forms;
 namespace EvvaRia.Browser.Setup;
 internal sealed class SetupForm : Form
 {
-    private static readonly Color Canvas = Color.FromArgb(10, 14, 22);
-    private static readonly Color CardSurface = Color.FromArgb(17, 23, 35);
+    internal static readonly Color Canvas = Color.FromArgb(10, 14, 22);
+    internal static readonly Color CardSurface = Color.FromArgb(17, 23, 35);
     private static readonly Color CardBorder = Color.FromArgb(32, 44, 66);
-    private static readonly Color Accent = Color.FromArgb(56, 221, 242);
-    private static readonly Color AccentStrong = Color.FromArgb(103, 229, 246);
-    private static readonly Color TextPrimary = Color.FromArgb(248, 250, 252);
+    internal static readonly Color Accent = Color.FromArgb(56, 221, 242);
+    internal static readonly Color AccentStrong = Color.FromArgb(103, 229, 246);
+    internal static readonly Color TextPrimary = Color.FromArgb(248, 250, 252);
     private static readonly Color TextMuted = Color.FromArgb(148, 163, 184);
     private static readonly Color TextSubtle = Color.FromArgb(100, 116, 139);
     private readonly BrandCanvas brandRail = new();
